@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Talretor.Tablets.Domain;
+using Newtonsoft.Json;
+
+namespace Talretor.Tablets.WebSockets
+{
+    public class StaticData
+    {
+        public JsonSerializer JsonSer { get; set; }
+
+        public IEnumerable<Family> FamilyTree { get; set; }
+        public IEnumerable<Group> Groups { get; set; }
+        public IEnumerable<Operator> Operators { get; set; }
+        public IEnumerable<ServicePlace> ServicePlaces { get; set; }
+
+        public IDictionary<String, Operator> OperatorMap;
+        public IDictionary<string, Family> FamilyMap;
+        public IDictionary<string, Product> ProductMap;
+        public IDictionary<string, ServicePlace> ServicePlaceMap;
+        public IDictionary<int, Table> TableMap;
+
+        public InitData InitData { get; set; }
+        public IDictionary<int, int>[,] Schedule { get; set; }
+
+        public String FamilyTreeCommand { get; set; }
+        public String ScheduleCommand { get; set; }
+        public String ServicePlacesCommand { get; set; }
+        public String OperatorsCommand { get; set; }
+        public String GroupsCommand { get; set; }
+        public String InitDataCommand { get; set; }
+
+        public StaticData()
+        {
+            OperatorMap = new Dictionary<string, Operator>();
+            FamilyMap = new Dictionary<string, Family>();
+            ServicePlaceMap = new Dictionary<string, ServicePlace>();
+            TableMap = new Dictionary<int, Table>();
+            ProductMap = new Dictionary<string, Product>();
+        }
+
+        public void SetOperators(IEnumerable<Operator> operators)
+        {
+            Operators = operators;
+            foreach (Operator o in Operators)
+            {
+                Operator similar;
+                if (OperatorMap.TryGetValue(o.Id, out similar))
+                {
+                    similar.Active = o.Active;
+                }
+                else
+                {
+                    OperatorMap.Add(o.Id, o);
+                }
+            }
+
+            using (var strWritter = new StringWriter())
+            {
+                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                {
+                    JsonSer.Serialize(jsonWriter, Operators);
+                    OperatorsCommand = strWritter.ToString();
+                }
+            }
+        }
+
+        public void SetGroups(IEnumerable<Group> groups)
+        {
+            Groups = groups;
+
+            using (var strWritter = new StringWriter())
+            {
+                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                {
+                    JsonSer.Serialize(jsonWriter, Groups);
+                    GroupsCommand = strWritter.ToString();
+                }
+            }
+        }
+
+        public void SetInitData(InitData initData)
+        {
+            InitData = initData;
+            using (var strWritter = new StringWriter())
+            {
+                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                {
+                    JsonSer.Serialize(jsonWriter, InitData);
+                    InitDataCommand = strWritter.ToString();
+                }
+            }
+        }
+
+        public void SetFamilyTree(IEnumerable<Family> familyTree)
+        {
+            FamilyTree = familyTree;
+            foreach (Family f in familyTree)
+            {
+                AddFamily(f);
+            }
+
+            using (var strWritter = new StringWriter())
+            {
+                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                {
+                    JsonSer.Serialize(jsonWriter, FamilyTree);
+                    FamilyTreeCommand = strWritter.ToString();
+                }
+            }
+        }
+
+        public void SetSchedule(Dictionary<int, int>[,] schedule)
+        {
+            IDictionary<int, int>[,] tmp = schedule;
+            Schedule = tmp;
+
+            using (var strWritter = new StringWriter())
+            {
+                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                {
+                    JsonSer.Serialize(jsonWriter, Schedule);
+                    ScheduleCommand = strWritter.ToString();
+                }
+            }
+        }
+        
+        private void AddFamily(Family family)
+        {
+            FamilyMap.Add(family.Id, family);
+            if (family.Subfamilies != null)
+            {
+                foreach (Family sf in family.Subfamilies)
+                {
+                    AddFamily(sf);
+                }
+            }
+
+            if ( family.ImageUrl != null && !File.Exists( "C:\\" + family.ImageUrl ) ) {
+	            family.ImageUrl = null;
+            }
+
+            if (family.Products != null)
+            {
+                foreach (Product p in family.Products)
+                {
+                    AddProduct(p);
+                }
+            }
+        }
+
+        private void AddProduct(Product product)
+        {
+            try
+            {
+                ProductMap.Add(product.Id, product);
+            }
+            catch (Exception)
+            {
+                var existing = (CombinedProduct) ProductMap[product.Id];
+            }
+
+            if ( product.ImageUrl != null && !File.Exists( "C:\\" + product.ImageUrl ) ) {
+	            product.ImageUrl = null;
+            }
+
+            if (product.Combined != null)
+            {
+                foreach (Product p in product.Combined)
+                {
+                    AddProduct(p);
+                }
+            }
+        }
+
+        public void SetServicePlaces(IEnumerable<ServicePlace> servicePlaces)
+        {
+            ServicePlaces = servicePlaces;
+
+            foreach (ServicePlace sp in servicePlaces)
+            {
+                ServicePlaceMap.Add(sp.Id, sp);
+            }
+
+            using (var strWritter = new StringWriter())
+            {
+                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                {
+                    JsonSer.Serialize(jsonWriter, ServicePlaces);
+                    ServicePlacesCommand = strWritter.ToString();
+                }
+            }
+        }
+
+        public void SetTables(IEnumerable<Table> tables)
+        {
+            foreach (Table t in tables)
+            {
+                TableMap.Add(t.Id, t);
+            }
+        }
+    }
+}

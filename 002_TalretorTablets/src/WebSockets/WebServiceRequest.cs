@@ -1,0 +1,10 @@
+using Fleck;
+using Talretor.Tablets.Domain;
+using Newtonsoft.Json;
+
+namespace Talretor.Tablets.WebSockets
+{
+    public class WebServiceRequest
+    {
+    }
+}
