@@ -305,7 +305,7 @@ namespace Talretor.Tablets.Domain.Mappers
             {
                 ProductStock productStock = new ProductStock();
                 productStock.Id = (string)row["ProductId"];
-                productStock.Stock = (double)row["Stock"];
+                productStock.Stock = (double)row["CurrentStock"];
                 list.Add(productStock);
             }
             return list;
