@@ -66,6 +66,7 @@ namespace Fleck
 
         private TcpClient Client { get; set; }
         private System.Net.WebSockets.WebSocket Socket { get; set; }
+        private readonly object SendLock = new object();
         private Task LastSend = Task.CompletedTask;
         private int Closed;
 
@@ -159,7 +160,7 @@ namespace Fleck
         public Task Send(string message)
         {
             var bytes = new ArraySegment<byte>(Encoding.UTF8.GetBytes(message));
-            lock (this)
+            lock (SendLock)
             {
                 // One send at a time, in the order they were asked for.
                 LastSend = LastSend.ContinueWith(previous => Socket.SendAsync(bytes,
