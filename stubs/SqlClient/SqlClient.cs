@@ -135,15 +135,44 @@ namespace System.Data.SqlClient
 
         public DbDataReader ExecuteReader()
         {
-            return Build().ExecuteReader();
+            using (var command = Build())
+            {
+                using (var reader = command.ExecuteReader())
+                {
+                    var table = new DataTable();
+                    for (int i = 0; i < reader.FieldCount; i++)
+                    {
+                        var type = reader.GetFieldType(i);
+                        table.Columns.Add(reader.GetName(i), type == typeof(TimeOnly) ? typeof(TimeSpan) : type == typeof(DateOnly) ? typeof(DateTime) : type);
+                    }
+                    while (reader.Read())
+                    {
+                        var values = new object[reader.FieldCount];
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            values[i] = SqlServerValue(reader.GetValue(i));
+                        }
+                        table.Rows.Add(values);
+                    }
+                    return table.CreateDataReader();
+                }
+            }
         }
 
         public object ExecuteScalar()
         {
             using (var command = Build())
             {
-                return command.ExecuteScalar();
+                return SqlServerValue(command.ExecuteScalar());
             }
+        }
+
+        // SQL Server gives a time as TimeSpan and a date as DateTime.
+        private static object SqlServerValue(object value)
+        {
+            if (value is TimeOnly) return ((TimeOnly)value).ToTimeSpan();
+            if (value is DateOnly) return ((DateOnly)value).ToDateTime(TimeOnly.MinValue);
+            return value;
         }
 
         public int ExecuteNonQuery()
@@ -161,7 +190,7 @@ namespace System.Data.SqlClient
                     reader.Read();
                     foreach (var output in outputs)
                     {
-                        output.Value = reader[output.Name];
+                        output.Value = SqlServerValue(reader[output.Name]);
                     }
                 }
                 return -1;
