@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
-using System.Text;
 using System.Text.RegularExpressions;
 using Npgsql;
 
@@ -177,24 +176,24 @@ namespace System.Data.SqlClient
 
         public int ExecuteNonQuery()
         {
-            using (var command = Build())
+            var outputs = Parameters.Where(parameter => parameter.Direction != ParameterDirection.Input).ToList();
+            if (outputs.Count == 0)
             {
-                var outputs = Parameters.Where(parameter => parameter.Direction != ParameterDirection.Input).ToList();
-                if (outputs.Count == 0)
+                using (var command = Build())
                 {
                     return command.ExecuteNonQuery();
                 }
-                // A procedure hands its OUT and INOUT values back as the row that CALL returns.
-                using (var reader = command.ExecuteReader())
-                {
-                    reader.Read();
-                    foreach (var output in outputs)
-                    {
-                        output.Value = SqlServerValue(reader[output.Name]);
-                    }
-                }
-                return -1;
             }
+            // A procedure hands its OUT and INOUT values back as the row that CALL returns.
+            using (var reader = ExecuteReader())
+            {
+                reader.Read();
+                foreach (var output in outputs)
+                {
+                    output.Value = reader[output.Name];
+                }
+            }
+            return -1;
         }
 
         private NpgsqlCommand Build()
