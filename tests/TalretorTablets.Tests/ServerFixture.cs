@@ -168,6 +168,7 @@ namespace Talretor.Tablets.Tests
         public JToken Receive(int command)
         {
             var buffer = new byte[1 << 20];
+            var end = DateTime.Now.AddSeconds(10);
             while (true)
             {
                 int length = 0;
@@ -175,7 +176,8 @@ namespace Talretor.Tablets.Tests
                 do
                 {
                     var read = Socket.ReceiveAsync(new ArraySegment<byte>(buffer, length, buffer.Length - length), CancellationToken.None);
-                    Assert.True(read.Wait(TimeSpan.FromSeconds(10)), "No reply " + command);
+                    var left = end - DateTime.Now;
+                    Assert.True(left > TimeSpan.Zero && read.Wait(left), "No reply " + command);
                     result = read.Result;
                     length += result.Count;
                 } while (!result.EndOfMessage);
