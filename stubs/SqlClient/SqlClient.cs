@@ -88,10 +88,15 @@ namespace System.Data.SqlClient
         public ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public object Value { get; set; }
 
-        // The name as PostgreSQL knows it: without the @ and folded to lower case.
         internal string Name
         {
-            get { return ParameterName.TrimStart('@').ToLowerInvariant(); }
+            get { return PostgreSqlName(ParameterName); }
+        }
+
+        // A parameter's name as PostgreSQL knows it: without the @ and folded to lower case.
+        internal static string PostgreSqlName(string parameterName)
+        {
+            return parameterName.TrimStart('@').ToLowerInvariant();
         }
     }
 
@@ -113,7 +118,7 @@ namespace System.Data.SqlClient
 
         public SqlParameter this[string parameterName]
         {
-            get { return Find(parameter => parameter.Name == parameterName.TrimStart('@').ToLowerInvariant()); }
+            get { return Find(parameter => parameter.Name == SqlParameter.PostgreSqlName(parameterName)); }
         }
     }
 
