@@ -360,7 +360,7 @@ namespace Talretor.Tablets.Tests
             {
                 tablet.LogIn(1);
                 tablet.Send(30, new { Message = "boom" });
-                ServerFixture.WaitFor(() => Server.Log.Contains("Error de cliente"), "the client error in the log");
+                ServerFixture.WaitFor(() => Server.Log.Contains("Error de cliente") && Server.Log.Contains("boom"), "the client error in the log");
             }
         }
 

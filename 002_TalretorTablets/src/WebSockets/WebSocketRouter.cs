@@ -520,7 +520,7 @@ namespace Talretor.Tablets.WebSockets
         private void ClientError(Connection connection, JToken args)
         {
             if (!connection.Accepted) return;
-            Log.Logger.Error("Error de cliente: {@Args}", args);
+            Log.Logger.Error("Error de cliente: {@Args}", args?.ToString(Newtonsoft.Json.Formatting.None));
         }
 
         private void DemandLines(Connection connection, JToken args)
