@@ -151,18 +151,22 @@ CREATE PROCEDURE dbo.UpdateLines(lines dbo.TicketLine[]) LANGUAGE sql AS $$
     WHERE M.Nlinea = L.LineId;
 $$;
 
+-- The lines, and every line that references them, and so on down.
+CREATE FUNCTION dbo.LinesWithSublines(ids integer[]) RETURNS SETOF integer LANGUAGE sql AS $$
+    WITH RECURSIVE D AS (
+        SELECT Nlinea FROM dbo.Mesas WHERE Nlinea = ANY(ids)
+        UNION
+        SELECT M.Nlinea FROM dbo.Mesas AS M INNER JOIN D ON M.ReferenciaLinea = D.Nlinea)
+    SELECT Nlinea FROM D;
+$$;
+
 -- Logs the lines, and every line that references them, in dbo.Anulaciones as AddLogLineQuery does,
 -- then deletes them.
 CREATE FUNCTION dbo.LogAndDeleteLines(ids integer[], commanderid integer, operatorid integer) RETURNS void
 LANGUAGE plpgsql AS $$
 DECLARE
-    doomed integer[];
+    doomed integer[] := ARRAY(SELECT dbo.LinesWithSublines(ids));
 BEGIN
-    WITH RECURSIVE D AS (
-        SELECT Nlinea FROM dbo.Mesas WHERE Nlinea = ANY(ids)
-        UNION
-        SELECT M.Nlinea FROM dbo.Mesas AS M INNER JOIN D ON M.ReferenciaLinea = D.Nlinea)
-    SELECT array_agg(Nlinea) INTO doomed FROM D;
     INSERT INTO dbo.Anulaciones(Fecha, Hora, Camarero, LugarServicio, nMesa, Z, Descripcion, Cantidad, Pvp,
         ImpresoLugar, Impreso, Familia, Caja)
     SELECT CAST(now() AS date), CAST(now() AS timestamp),
@@ -203,11 +207,7 @@ BEGIN
             line.Cantidad := demand.Quantity;
             INSERT INTO dbo.Mesas SELECT line.*;
         ELSE
-            WITH RECURSIVE D AS (
-                SELECT Nlinea FROM dbo.Mesas WHERE Nlinea = line.Nlinea
-                UNION
-                SELECT M.Nlinea FROM dbo.Mesas AS M INNER JOIN D ON M.ReferenciaLinea = D.Nlinea)
-            UPDATE dbo.Mesas SET nMesa = targettableid WHERE Nlinea IN (SELECT Nlinea FROM D);
+            UPDATE dbo.Mesas SET nMesa = targettableid WHERE Nlinea IN (SELECT dbo.LinesWithSublines(ARRAY[line.Nlinea]));
         END IF;
     END LOOP;
 END $$;
