@@ -36,7 +36,7 @@ namespace System.Data.OleDb
             Connection = connection;
         }
 
-        // Each column gets the type declared for it in the file, as the Access reader gives it.
+        // Each column gets the type that hotel.sql declares for it, as the Access reader gives it.
         public int Fill(DataTable dataTable)
         {
             Connection.Connection.Open();
@@ -70,20 +70,9 @@ namespace System.Data.OleDb
             switch (declared.ToUpperInvariant())
             {
                 case "INTEGER":
-                case "INT":
-                case "LONG":
                     return typeof(int);
                 case "BIT":
-                case "BOOLEAN":
-                case "YESNO":
                     return typeof(bool);
-                case "REAL":
-                case "DOUBLE":
-                case "FLOAT":
-                    return typeof(double);
-                case "DATETIME":
-                case "DATE":
-                    return typeof(DateTime);
                 default:
                     return typeof(string);
             }
