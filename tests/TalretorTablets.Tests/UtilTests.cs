@@ -48,6 +48,8 @@ namespace Talretor.Tablets.Tests
             Assert.False(configuration.HasKey("Missing"));
             configuration.SetString("Name", "Otro");
             Assert.Equal("Otro", configuration.GetString("Name", "none"));
+            configuration.SetString("Added", "Nuevo");
+            Assert.Equal("Nuevo", configuration.GetString("Added", "none"));
             Assert.Throws<ArgumentException>(() => configuration.GetString(""));
         }
 
@@ -65,6 +67,7 @@ namespace Talretor.Tablets.Tests
             {
                 Assert.Equal(text, Encoding.UTF8.GetString(stream.ToArray()));
             }
+            Assert.Equal(text, Encoding.UTF8.GetString(GZipHelper.Decompress(Convert.FromBase64String(GZipHelper.Compress(text)))));
         }
 
         private class CountingTimer : StepTimer
@@ -74,12 +77,12 @@ namespace Talretor.Tablets.Tests
             protected override System.Threading.Tasks.Task PerformHandle()
             {
                 Interlocked.Increment(ref Count);
-                return System.Threading.Tasks.Task.CompletedTask;
+                return System.Threading.Tasks.Task.FromException(new InvalidOperationException("tick"));
             }
         }
 
         [Fact]
-        public void StepTimer_StepsUntilStopped()
+        public void StepTimer_StepsUntilStopped_EvenWhenAStepFails()
         {
             var timer = new CountingTimer();
             Assert.Throws<ArgumentException>(() => timer.Start(0));

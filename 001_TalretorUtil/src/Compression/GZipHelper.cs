@@ -14,7 +14,7 @@ namespace Talretor.Util.Compression
                 stream.Position = 0;
                 var buffer = new byte[stream.Length];
                 stream.Read(buffer, 0, buffer.Length);
-                output = Encoding.UTF8.GetString(buffer);
+                output = Convert.ToBase64String(buffer);
             }
             return output;
         }

@@ -56,7 +56,11 @@ namespace Talretor.Util.Configurations
         public void SetString(string name, string value)
         {
             Configuration configurationFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            configurationFile.AppSettings.Settings[name].Value = value;
+            if (configurationFile.AppSettings.Settings[name] == null) {
+                configurationFile.AppSettings.Settings.Add(name, value);
+            } else {
+                configurationFile.AppSettings.Settings[name].Value = value;
+            }
             configurationFile.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("appSettings");
         }

@@ -41,8 +41,11 @@ namespace Talretor.Util.Timers
         {
             Task.Run(async () =>
                      {
-                         await PerformHandle();
-                         Next();
+                         try {
+                             await PerformHandle();
+                         } finally {
+                             Next();
+                         }
                      });
         }
 
