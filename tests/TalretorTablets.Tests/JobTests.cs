@@ -175,17 +175,23 @@ namespace Talretor.Tablets.Tests
             {
                 tablet.LogIn(1);
                 tablet.Send(18, new { T = 3, Des = "Sin gluten" });
+                tablet.Send(18, new { T = 3, Des = "Con hielo" });
                 var group = tablet.Ask(17, null, 13).Single(g => (int)g["Id"] == 3);
-                Assert.Contains("Sin gluten", group["Ca"].Select(calificator => (string)calificator["D"]));
+                Assert.Equal(new[] { "Sin gluten", "Con hielo" }, group["Ca"].Select(calificator => (string)calificator["D"]));
             }
         }
 
         [Fact]
-        public void ChooseOperator_AnswersWithItsId()
+        public void ChooseOperator_AnswersWithItsId_AndWantsItsPassword()
         {
             using (var tablet = Server.Connect())
             {
                 Assert.Equal("4", (string)tablet.Ask(11, new { Id = "4" }, 10));
+                tablet.LogIn(1);
+                tablet.Send(11, new { Id = "2", Pswd = "wrong" });
+                Assert.Equal("1", (string)tablet.Ask(38, new { Ta = 7 }, 21)["Bl"]);
+                tablet.Send(39, new { Ta = 7 });
+                Assert.Equal("2", (string)tablet.Ask(11, new { Id = "2", Pswd = "1234" }, 10));
             }
         }
 
@@ -252,11 +258,11 @@ namespace Talretor.Tablets.Tests
             {
                 tablet.LogIn(1);
                 var line = AddLine(tablet, 8, 3);
-                tablet.Send(21, new { TabId = 9, Lines = new[] { new { Id = (int)line["I"], Quantity = 1 } } });
+                tablet.Send(21, new { TabId = 9, Lines = new[] { new { Id = (int)line["I"], Quantity = 1.5 } } });
                 var left = ReadTable(tablet, 8)["L"].Single(l => (string)l["D"] == (string)line["D"]);
                 var moved = ReadTable(tablet, 9)["L"].Single(l => (string)l["D"] == (string)line["D"]);
-                Assert.Equal(new[] { 2, 19.0 }, new[] { (double)left["Q"], (double)left["P"] });
-                Assert.Equal(9.5, (double)moved["P"]);
+                Assert.Equal(new[] { 1.5, 14.25 }, new[] { (double)left["Q"], (double)left["P"] });
+                Assert.Equal(14.25, (double)moved["P"]);
             }
         }
 

@@ -30,6 +30,17 @@ namespace Talretor.Tablets.Tests
         }
 
         [Fact]
+        public void Kitchen_ChangesNoOrder()
+        {
+            using (var kitchen = Server.Connect())
+            {
+                kitchen.Ask(1, new { T = 2 }, 15);
+                kitchen.Send(26, new { TabId = 7, Din = 9 });
+                Assert.NotEqual(9, (int)kitchen.Ask(15, new { Id = "7" }, 11)["Din"]);
+            }
+        }
+
+        [Fact]
         public void LogIn_WithAToken_GivesBackOperatorAndTable()
         {
             string token;

@@ -47,6 +47,15 @@ namespace Talretor.Tablets.Tests
             return Products[id].Combined.Select(field).ToArray();
         }
 
+        private FamilyTreeMapper Mapper(DataTable products, DataTable fast)
+        {
+            return new FamilyTreeMapper
+            {
+                FamilyDT = MasterDBA.GetFamilies(), ProductDT = products, BasicDT = MasterDBA.GetBasics(),
+                ExtraDT = MasterDBA.GetExtras(), FamilyRegisterDT = MasterDBA.GetFamilyRegister(), MenuDT = MasterDBA.GetMenuLines(), FastDT = fast,
+            };
+        }
+
         [Fact]
         public void CombinedProducts_FollowTheirBaseType()
         {
@@ -80,13 +89,17 @@ namespace Talretor.Tablets.Tests
             fast.Columns.Add("StartTime", typeof(DateTime));
             fast.Columns.Add("EndTime", typeof(DateTime));
             fast.Rows.Add("2001", "02", afternoon.AddHours(8), afternoon.AddHours(11));
-            var mapper = new FamilyTreeMapper
-            {
-                FamilyDT = MasterDBA.GetFamilies(), ProductDT = MasterDBA.GetProducts(), BasicDT = MasterDBA.GetBasics(),
-                ExtraDT = MasterDBA.GetExtras(), FamilyRegisterDT = MasterDBA.GetFamilyRegister(), MenuDT = MasterDBA.GetMenuLines(), FastDT = fast,
-            };
-            var line = mapper.DeserializeFamilyTree()[0].Products.Single(product => product.Id == "2001").FastLines.Single();
+            var line = Mapper(MasterDBA.GetProducts(), fast).DeserializeFamilyTree()[0].Products.Single(product => product.Id == "2001").FastLines.Single();
             Assert.Equal(new object[] { "02", afternoon.AddHours(8), afternoon.AddHours(11) }, new object[] { line.ServicePlaceId, line.StartTime, line.EndTime });
+        }
+
+        [Fact]
+        public void AWineWhoseAuxiliaryProductIsMissing_CannotBeSoldThatWay()
+        {
+            var products = MasterDBA.GetProducts();
+            products.Rows.Remove(products.Select("Id = '0000'").Single());
+            Collect(Mapper(products, MasterDBA.GetFastProductLines()).DeserializeFamilyTree());
+            Assert.Equal(new[] { "Copa:False", "Botella:False" }, Combined("3001", combined => combined.SodaDescription + ":" + combined.Sellable));
         }
     }
 
@@ -149,6 +162,8 @@ namespace Talretor.Tablets.Tests
             var table = Serialize(new Table { Id = 1, BlockOperator = "" });
             Assert.Null(table["Bl"]);
             Assert.False(Serialize(new Family { Id = "1", DefaultGroup = "0" }).ContainsKey("DG"));
+            Assert.All(new object[] { new Family(), new Product(), new Table(), new OrderLine() }, unset => Assert.NotNull(Serialize(unset)));
+            Assert.False(Serialize(new Operator { Id = "1" }).ContainsKey("HasP"));
             Assert.True(JsonConvert.DeserializeObject<bool>("1", new BoolConverter()));
             Assert.Equal("4.25", JsonConvert.SerializeObject(4.25, new DoubleConverter()));
         }

@@ -254,7 +254,7 @@ namespace Talretor.Tablets.Database
             Calificador5 AS Calificator5,
             TipoArticulo AS ProductType,
             ReferenciaLinea AS ReferenceId,
-            CantidadPedida AS AskedQuantity,
+            CantidadPedida AS AskedQuantity
         FROM dbo.Mesas AS M";
 
         private const string GetOrderLineQuery = @"
@@ -278,8 +278,8 @@ namespace Talretor.Tablets.Database
             Calificador5 AS Calificator5,
             TipoArticulo AS ProductType,
             ReferenciaLinea AS ReferenceId,
-            CantidadPedida AS AskedQuantity,
-        FROM dbo.Mesas AS M AS C
+            CantidadPedida AS AskedQuantity
+        FROM dbo.Mesas AS C
             WHERE Nlinea = @Id
             UNION ALL
             
@@ -301,14 +301,14 @@ namespace Talretor.Tablets.Database
             Calificador5 AS Calificator5,
             TipoArticulo AS ProductType,
             ReferenciaLinea AS ReferenceId,
-            CantidadPedida AS AskedQuantity,
-        FROM dbo.Mesas AS M AS A
+            CantidadPedida AS AskedQuantity
+        FROM dbo.Mesas AS A
                 INNER JOIN CTE AS B
                     ON B.LineId = A.ReferenciaLinea
             )
             SELECT *
             FROM dbo.Mesas WHERE Nlinea IN(
-                SELECT Id 
+                SELECT LineId 
                 FROM CTE
             )";
 

@@ -56,7 +56,7 @@ namespace Talretor.Tablets.Domain {
 		}
 
     public bool ShouldSerializeDefaultGroup() {
-      return !this.DefaultGroup.Equals("0");
+      return !"0".Equals(this.DefaultGroup);
     }
 	}
 }

@@ -14,7 +14,7 @@ namespace Talretor.Tablets.Domain {
 		
     [JsonProperty( PropertyName = "HasP", DefaultValueHandling = DefaultValueHandling.Ignore)]
 		[JsonConverter( typeof( BoolConverter ) )]
-		public bool HasWebPassword { get {  return !this.WebPassword.Equals(string.Empty); } }
+		public bool HasWebPassword { get {  return !string.IsNullOrEmpty(this.WebPassword); } }
 
 		[JsonProperty( PropertyName = "A", DefaultValueHandling = DefaultValueHandling.Ignore)]
 		[JsonConverter( typeof( BoolConverter ) )]

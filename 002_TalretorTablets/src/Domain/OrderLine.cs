@@ -157,7 +157,7 @@ namespace Talretor.Tablets.Domain
 
         public bool ShouldSerializeGroup()
         {
-            return !Group.Equals("0");
+            return !"0".Equals(Group);
         }
 
         public bool ShouldSerializeAskedQuantity()
@@ -167,7 +167,7 @@ namespace Talretor.Tablets.Domain
 
         public bool ShouldSerializeType()
         {
-            return !Type.Equals("O");
+            return !"O".Equals(Type);
         }
     }
 

@@ -246,7 +246,7 @@ namespace Talretor.Tablets.Domain
 
         public bool ShouldSerializeShowDescription()
         {
-            return !ShowDescription.Equals(Description);
+            return !string.Equals(ShowDescription, Description);
         }
 
         public bool ShouldSerializePvpList()
@@ -263,7 +263,7 @@ namespace Talretor.Tablets.Domain
 
         public bool ShouldSerializeType()
         {
-            return !Type.Equals("O");
+            return !"O".Equals(Type);
         }
     }
 }

@@ -125,7 +125,7 @@ namespace Talretor.Tablets.Domain
 
         public bool ShouldSerializeBlockOperator()
         {
-            return !BlockOperator.Equals("");
+            return !"".Equals(BlockOperator);
         }
     }
 }

@@ -158,7 +158,7 @@ namespace Talretor.Tablets.WebSockets
             }
             catch (Exception)
             {
-                var existing = (CombinedProduct) ProductMap[product.Id];
+                var existing = ProductMap[product.Id] as CombinedProduct;
             }
 
             if ( product.ImageUrl != null && !File.Exists( "C:\\" + product.ImageUrl ) ) {

@@ -319,7 +319,9 @@ namespace Talretor.Tablets.WebSockets
         private void OpenOperator(Connection connection, JToken args)
         {
             String id = (String)args["Id"];
-            connection.User.Operator = StaticData.OperatorMap[id];
+            Operator op = StaticData.OperatorMap[id];
+            if (op.HasWebPassword && !op.WebPassword.Equals(args.Value<string>("Pswd"))) return;
+            connection.User.Operator = op;
             WsSender.Send(connection, 10, id);
         }
 
@@ -398,7 +400,7 @@ namespace Talretor.Tablets.WebSockets
 
         private void NewCalificator(Connection connection, JToken args)
         {
-            if (!connection.Accepted) return;
+            if (!connection.Accepted || connection.User.Operator == null) return;
             int calType = (int)args["T"];
             string calDescription = (string)args["Des"];
             CalificatorGroupRepository.AddCalificator(calType, calDescription);
@@ -467,7 +469,7 @@ namespace Talretor.Tablets.WebSockets
             {
                 DemandLine demandLine = new DemandLine();
                 demandLine.Id = (int)line["Id"];
-                demandLine.Quantity = (int)line["Quantity"];
+                demandLine.Quantity = (double)line["Quantity"];
                 lines.Add(demandLine);
             }
             OrderDBA.MoveLines(lines, targetTableId, connection.User.Operator.Id);
@@ -475,7 +477,7 @@ namespace Talretor.Tablets.WebSockets
 
         private void MoveTicket(Connection connection, JToken args)
         {
-            if (!connection.Accepted) return;
+            if (!connection.Accepted || connection.User.Operator == null) return;
             int sourceTableId = (int)args["SrcTabId"];
             int targetTableId = (int)args["TarTabId"];
             bool kitchenMove = (bool)args["K"];
@@ -487,7 +489,7 @@ namespace Talretor.Tablets.WebSockets
 
         private void UpdateTableDinners(Connection connection, JToken args)
         {
-            if (!connection.Accepted) return;
+            if (!connection.Accepted || connection.User.Operator == null) return;
             int tableid = (int)args["TabId"];
             int dinners = (int)args["Din"];
             OrderDBA.UpdateTableDinners(tableid, dinners);
@@ -495,7 +497,7 @@ namespace Talretor.Tablets.WebSockets
 
         private void UpdateTableClient(Connection connection, JToken args)
         {
-            if (!connection.Accepted) return;
+            if (!connection.Accepted || connection.User.Operator == null) return;
             int tableid = (int)args["TabId"];
             string clientId = (string)args["ClId"];
 
@@ -511,7 +513,7 @@ namespace Talretor.Tablets.WebSockets
 
         private void InsertPrintCommand(Connection connection, JToken args)
         {
-            if (!connection.Accepted) return;
+            if (!connection.Accepted || connection.User.Operator == null) return;
             int tableId = (int)args["TabId"];
             int commandType = (int)args["T"];
             OrderDBA.InsertPrintCommand(tableId, commandType, Convert.ToInt32(connection.User.RegisterId));

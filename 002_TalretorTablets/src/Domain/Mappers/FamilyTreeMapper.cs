@@ -277,7 +277,8 @@ namespace Talretor.Tablets.Domain.Mappers
             {
                 foreach (var id in WineAuxiliaryIds)
                 {
-                    Product auxiliary = productDictionary[id];
+                    Product auxiliary;
+                    productDictionary.TryGetValue(id, out auxiliary);
 
                     var combinedId = wine.Id + id;
                     CombinedProduct combinedProduct;
@@ -289,7 +290,7 @@ namespace Talretor.Tablets.Domain.Mappers
 
                         if (index >= 0)
                         {
-                            combinedProduct.Sellable = combinedProduct.Sellable && auxiliary.Sellable;
+                            combinedProduct.Sellable = combinedProduct.Sellable && auxiliary != null && auxiliary.Sellable;
                             combinedProduct.SodaDescription = combinedProduct.Description.Substring(0, index);
                             wine.AddCombined(combinedProduct);
                         }

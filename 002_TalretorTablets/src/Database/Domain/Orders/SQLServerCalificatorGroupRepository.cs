@@ -64,10 +64,10 @@ namespace Talretor.Tablets.Database.Domain.Orders
                 Orden
             )
             VALUES(
-                (SELECT MAX(CAST(Codigo AS int)) FROM dbo.Calificadores)+1,
+                COALESCE((SELECT MAX(CAST(Codigo AS int)) FROM dbo.Calificadores), 0)+1,
                 @Description,
                 @GroupId,
-                (SELECT MAX(Orden) FROM dbo.Calificadores WHERE Grupo_Id = @GroupId)+1
+                COALESCE((SELECT MAX(Orden) FROM dbo.Calificadores WHERE Grupo_Id = @GroupId), 0)+1
             )";
         /// <summary>
         /// Inserts a new calificator in the database.
