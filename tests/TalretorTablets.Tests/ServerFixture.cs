@@ -35,7 +35,7 @@ namespace Talretor.Tablets.Tests
             var build = new DirectoryInfo(AppContext.BaseDirectory);
             var root = build;
             while (!File.Exists(Path.Combine(root.FullName, "TalretorTablets.sln"))) root = root.Parent;
-            var server = Path.Combine(root.FullName, "002_TalretorTablets", "bin", build.Parent.Name, build.Name);
+            var server = Path.Combine(root.FullName, "TalretorTablets", "bin", build.Parent.Name, build.Name);
             Folder = Path.Combine(Path.GetTempPath(), "talretor-tests-" + Guid.NewGuid().ToString("N"));
             foreach (var file in Directory.GetFiles(server, "*", SearchOption.AllDirectories))
             {
