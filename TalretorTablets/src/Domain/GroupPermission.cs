@@ -16,14 +16,14 @@ namespace Talretor.Tablets.Domain {
 
 		public static string GetPermissionId( string id ) {
 			switch( id ) {
-				case "C_B_LINEA":return "Del";
-				case "C_M_CANT": return "EdQ";
-				case "NUEVO_PVP": return "EdP";
-				case "DESCUENTO": return "Dic";
-				case "C_INVITA": return "Tr";
-				case "TRAS_MESA": return "Mo";
-        case "B_LINEA_C":return "DelK";
-        case "B_LINEA_I":return "DelP";
+				case "C_B_LINEA":return Constants.PERM_STR_DELETE_LINE;
+				case "C_M_CANT": return Constants.PERM_STR_EDIT_QUANTITY;
+				case "NUEVO_PVP": return Constants.PERM_STR_EDIT_PRICE;
+				case "DESCUENTO": return Constants.PERM_STR_DISCOUNT;
+				case "C_INVITA": return Constants.PERM_STR_TREAT;
+				case "TRAS_MESA": return Constants.PERM_STR_MOVE_LINE;
+        case "B_LINEA_C":return Constants.PERM_STR_DELETE_LINE_KITCHEN;
+        case "B_LINEA_I":return Constants.PERM_STR_DELETE_LINE_PRINTED;
 			}
 			return null;
 		}

@@ -29,7 +29,7 @@ namespace Talretor.Tablets.Task {
       this.Server.ForEachConnection( connection => {
         WsSender.Send( connection, WebSocketClientProtocol.Ping, null );
         if( connection.LastPong > 0L) {
-          long diff = DateTime.Now.Ticks / 10000 - connection.LastPong;
+          long diff = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - connection.LastPong;
           Log.Logger.Verbose("Ping: {Ip}: {PingDiff}", connection.WsConnection.ConnectionInfo.ClientIpAddress, diff );
           if( diff > RefreshTime + MaxWaiting) {
             WsController.OnWebSocketClose( connection.Id );

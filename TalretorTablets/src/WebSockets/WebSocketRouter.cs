@@ -49,43 +49,43 @@ namespace Talretor.Tablets.WebSockets
         {
             Services = new Dictionary<int, CommandAction>();
 
-            Services.Add(1, OpenConnection);
-            Services.Add(2, RetrieveGroups);
-            Services.Add(7, RetrieveOperators);
-            Services.Add(8, RetrieveServicePlaces);
-            Services.Add(9, RetrieveTables);
-            Services.Add(10, RetrieveFamilyTree);
-            Services.Add(11, OpenOperator);
-            Services.Add(12, NewTicketLine);
-            Services.Add(13, RetrieveSchedule);
-            Services.Add(14, DeleteTicketLines);
-            Services.Add(15, RetrieveTable);
-            Services.Add(16, UpdateTicketLine);
-            Services.Add(17, RetrieveCalificators);
-            Services.Add(18, NewCalificator);
-            Services.Add(20, ToKitchen);
-            Services.Add(21, MoveTicketLines);
-            Services.Add(22, MoveTicket);
-            Services.Add(24, InsertKitchenNotices);
-            Services.Add(25, OnCloseOperator);
-            Services.Add(26, UpdateTableDinners);
-            Services.Add(27, DeleteTicket);
-            Services.Add(28, InsertPrintCommand);
-            Services.Add(29, OnPong);
-            Services.Add(30, ClientError);
-            Services.Add(31, DemandLines);
-            Services.Add(32, AskPermission);
-            Services.Add(33, RetrieveClients);
-            Services.Add(34, UpdateTableClient);
-            Services.Add(35, AskNextDishes);
-            Services.Add(36, RetrievePaymentWays);
-            Services.Add(37, CloseSale);
-            Services.Add(38, OpenTable);
-            Services.Add(39, CloseTable);
-            Services.Add(40, MarkNotification);
-            Services.Add(41, AskHotelRoom);
-            Services.Add(42, TransferHotelRoom);
-            Services.Add(43, SeatReserve);
+            Services.Add(WebSocketServerProtocol.OpenConnection, OpenConnection);
+            Services.Add(WebSocketServerProtocol.GetGroups, RetrieveGroups);
+            Services.Add(WebSocketServerProtocol.GetOperators, RetrieveOperators);
+            Services.Add(WebSocketServerProtocol.GetPlaces, RetrieveServicePlaces);
+            Services.Add(WebSocketServerProtocol.GetTables, RetrieveTables);
+            Services.Add(WebSocketServerProtocol.GetFamilyTree, RetrieveFamilyTree);
+            Services.Add(WebSocketServerProtocol.OpenOperator, OpenOperator);
+            Services.Add(WebSocketServerProtocol.NewTicketLine, NewTicketLine);
+            Services.Add(WebSocketServerProtocol.GetSchedule, RetrieveSchedule);
+            Services.Add(WebSocketServerProtocol.DeleteTicketLines, DeleteTicketLines);
+            Services.Add(WebSocketServerProtocol.GetTable, RetrieveTable);
+            Services.Add(WebSocketServerProtocol.UpdateTicketLines, UpdateTicketLine);
+            Services.Add(WebSocketServerProtocol.GetCalificators, RetrieveCalificators);
+            Services.Add(WebSocketServerProtocol.NewCalificator, NewCalificator);
+            Services.Add(WebSocketServerProtocol.ToKitchen, ToKitchen);
+            Services.Add(WebSocketServerProtocol.MoveTicketLine, MoveTicketLines);
+            Services.Add(WebSocketServerProtocol.MoveTicket, MoveTicket);
+            Services.Add(WebSocketServerProtocol.InsertKitchenNotices, InsertKitchenNotices);
+            Services.Add(WebSocketServerProtocol.CloseOperator, OnCloseOperator);
+            Services.Add(WebSocketServerProtocol.UpdateTableDinners, UpdateTableDinners);
+            Services.Add(WebSocketServerProtocol.DeleteTicket, DeleteTicket);
+            Services.Add(WebSocketServerProtocol.InsertPrintCommand, InsertPrintCommand);
+            Services.Add(WebSocketServerProtocol.Pong, OnPong);
+            Services.Add(WebSocketServerProtocol.ClientError, ClientError);
+            Services.Add(WebSocketServerProtocol.DemandLine, DemandLines);
+            Services.Add(WebSocketServerProtocol.AskPermission, AskPermission);
+            Services.Add(WebSocketServerProtocol.GetClients, RetrieveClients);
+            Services.Add(WebSocketServerProtocol.UpdateTableClient, UpdateTableClient);
+            Services.Add(WebSocketServerProtocol.AskNextDishes, AskNextDishes);
+            Services.Add(WebSocketServerProtocol.GetPaymentWays, RetrievePaymentWays);
+            Services.Add(WebSocketServerProtocol.CloseSale, CloseSale);
+            Services.Add(WebSocketServerProtocol.OpenTable, OpenTable);
+            Services.Add(WebSocketServerProtocol.CloseTable, CloseTable);
+            Services.Add(WebSocketServerProtocol.MarkNotification, MarkNotification);
+            Services.Add(WebSocketServerProtocol.AskHotelRoom, AskHotelRoom);
+            Services.Add(WebSocketServerProtocol.TransferHotelRoom, TransferHotelRoom);
+            Services.Add(WebSocketServerProtocol.SeatReserve, SeatReserve);
         }
 
         public void OnWebSocketOpen(Connection connection)
@@ -96,7 +96,7 @@ namespace Talretor.Tablets.WebSockets
             response.SesId = SessionId;
             response.Param = GlobalParameters;
 
-            WsSender.Send(connection, 5, response);
+            WsSender.Send(connection, WebSocketClientProtocol.ConnectionOpen, response);
         }
 
         public void OnWebSocketClose(Guid id)
@@ -107,7 +107,7 @@ namespace Talretor.Tablets.WebSockets
 
             Log.Logger.Information("Close {Ip}: {DateTime}", connection.WsConnection.ConnectionInfo.ClientIpAddress, DateTime.Now.ToString("HH:mm:ss.ffffff"));
 
-            if (connection.Accepted && connection.Type == 1)
+            if (connection.Accepted && connection.Type == WebSocketServerProtocol.ConnectionTypeCommander)
             {
                 CloseOperator(connection, false);
             }
@@ -150,7 +150,7 @@ namespace Talretor.Tablets.WebSockets
             int userType = (int)args["T"];
             connection.Type = userType;
 
-            if (userType == 1)
+            if (userType == WebSocketServerProtocol.ConnectionTypeCommander)
             {
                 int result = WebLogin(connection, args, response);
 
@@ -177,7 +177,7 @@ namespace Talretor.Tablets.WebSockets
                 response.Status = 1;
             }
 
-            WsSender.Send(connection, 15, response);
+            WsSender.Send(connection, WebSocketClientProtocol.ConnectionAccepted, response);
         }
 
         private int WebLogin(Connection connection, JToken args, dynamic response)
@@ -253,51 +253,51 @@ namespace Talretor.Tablets.WebSockets
                 if (deleteToken)
                 {
                     ConnectionTokens.Remove(connection.User.ConnectionToken);
-                    WsSender.Send(connection, 16, null);
+                    WsSender.Send(connection, WebSocketClientProtocol.OperatorClosed, null);
                 }
             }
         }
 
         private void RetrieveGroups(Connection connection, JToken args)
         {
-            WsSender.SendCommandString(connection, 2, StaticData.GroupsCommand);
+            WsSender.SendCommandString(connection, WebSocketClientProtocol.SendGroups, StaticData.GroupsCommand);
         }
 
         private void RetrieveOperators(Connection connection, JToken args)
         {
-            WsSender.SendCommandString(connection, 6, StaticData.OperatorsCommand);
+            WsSender.SendCommandString(connection, WebSocketClientProtocol.SendOperators, StaticData.OperatorsCommand);
         }
 
         private void RetrieveServicePlaces(Connection connection, JToken args)
         {
-            WsSender.SendCommandString(connection, 7, StaticData.ServicePlacesCommand);
+            WsSender.SendCommandString(connection, WebSocketClientProtocol.SendPlaces, StaticData.ServicePlacesCommand);
         }
 
         private void RetrieveTables(Connection connection, JToken args)
         {
             string servicePlaceId = (string)args["Id"];
-            WsSender.Send(connection, 8, DatabaseReader.ReadTablesByServicePlace(servicePlaceId));
+            WsSender.Send(connection, WebSocketClientProtocol.SendTables, DatabaseReader.ReadTablesByServicePlace(servicePlaceId));
         }
 
         private void RetrieveTable(Connection connection, JToken args)
         {
             String iD = (String)args["Id"];
-            WsSender.Send(connection, 11, DatabaseReader.ReadTable(int.Parse(iD)));
+            WsSender.Send(connection, WebSocketClientProtocol.SendTable, DatabaseReader.ReadTable(int.Parse(iD)));
         }
 
         private void RetrieveFamilyTree(Connection connection, JToken args)
         {
-            WsSender.SendCommandString(connection, 9, StaticData.FamilyTreeCommand);
+            WsSender.SendCommandString(connection, WebSocketClientProtocol.SendFamilyTree, StaticData.FamilyTreeCommand);
         }
 
         private void RetrieveSchedule(Connection connection, JToken args)
         {
-            WsSender.SendCommandString(connection, 12, StaticData.ScheduleCommand);
+            WsSender.SendCommandString(connection, WebSocketClientProtocol.SendSchedule, StaticData.ScheduleCommand);
         }
 
         private void RetrieveCalificators(Connection connection, JToken args)
         {
-            WsSender.Send(connection, 13, CalificatorGroupRepository.GetAll());
+            WsSender.Send(connection, WebSocketClientProtocol.SendCalificators, CalificatorGroupRepository.GetAll());
         }
 
         private void RetrieveClients(Connection connection, JToken args)
@@ -306,7 +306,7 @@ namespace Talretor.Tablets.WebSockets
             int consumptionTypeId = (int)args["C"];
             string clientName = (string)args["Tok"];
             IEnumerable<Client> clients = DatabaseReader.ReadClients(maxResults, consumptionTypeId, clientName);
-            WsSender.Send(connection, 19, clients);
+            WsSender.Send(connection, WebSocketClientProtocol.SendClients, clients);
         }
 
         private void DeleteTicketLines(Connection connection, JToken args)
@@ -322,7 +322,7 @@ namespace Talretor.Tablets.WebSockets
             Operator op = StaticData.OperatorMap[id];
             if (op.HasWebPassword && !op.WebPassword.Equals(args.Value<string>("Pswd"))) return;
             connection.User.Operator = op;
-            WsSender.Send(connection, 10, id);
+            WsSender.Send(connection, WebSocketClientProtocol.OperatorOpen, id);
         }
 
         private void NewTicketLine(Connection connection, JToken args)
@@ -484,7 +484,7 @@ namespace Talretor.Tablets.WebSockets
             int movableLineCount;
 
             OrderDBA.MoveTicket(sourceTableId, targetTableId, kitchenMove, out movableLineCount);
-            WsSender.Send(connection, 14, movableLineCount);
+            WsSender.Send(connection, WebSocketClientProtocol.TicketMoved, movableLineCount);
         }
 
         private void UpdateTableDinners(Connection connection, JToken args)
@@ -555,7 +555,7 @@ namespace Talretor.Tablets.WebSockets
 
         private void RetrievePaymentWays(Connection connection, JToken args)
         {
-            WsSender.SendCommandString(connection, 20, StaticData.InitDataCommand);
+            WsSender.SendCommandString(connection, WebSocketClientProtocol.SendPaymentWays, StaticData.InitDataCommand);
         }
 
         private void CloseSale(Connection connection, JToken args)
@@ -619,7 +619,7 @@ namespace Talretor.Tablets.WebSockets
             response.Ta = tableId;
             response.St = accepted;
             response.Bl = sessionInTable;
-            WsSender.Send(connection, 21, response);
+            WsSender.Send(connection, WebSocketClientProtocol.TableOpen, response);
         }
 
         private void CloseTable(Connection connection, JToken args)
@@ -642,7 +642,7 @@ namespace Talretor.Tablets.WebSockets
             if (!connection.Accepted) return;
             int roomId = (int)args["RoomId"];
             HotelRoom hotelRoom = DatabaseReader.ReadHotelRoom(roomId);
-            WsSender.Send(connection, 24, hotelRoom);
+            WsSender.Send(connection, WebSocketClientProtocol.HotelRoom, hotelRoom);
         }
 
         private void TransferHotelRoom(Connection connection, JToken args)
@@ -679,7 +679,7 @@ namespace Talretor.Tablets.WebSockets
                 response.Status = 2;
             }
             
-            WsSender.Send(connection, 18, response);
+            WsSender.Send(connection, WebSocketClientProtocol.PermissionResponse, response);
         }
 
         private void SeatReserve(Connection connection, JToken args)
