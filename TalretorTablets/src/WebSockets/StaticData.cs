@@ -56,12 +56,12 @@ namespace Talretor.Tablets.WebSockets
                 }
             }
 
-            using (var strWritter = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                using (JsonWriter jsonWriter = new JsonTextWriter(stringWriter))
                 {
                     JsonSer.Serialize(jsonWriter, Operators);
-                    OperatorsCommand = strWritter.ToString();
+                    OperatorsCommand = stringWriter.ToString();
                 }
             }
         }
@@ -70,12 +70,12 @@ namespace Talretor.Tablets.WebSockets
         {
             Groups = groups;
 
-            using (var strWritter = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                using (JsonWriter jsonWriter = new JsonTextWriter(stringWriter))
                 {
                     JsonSer.Serialize(jsonWriter, Groups);
-                    GroupsCommand = strWritter.ToString();
+                    GroupsCommand = stringWriter.ToString();
                 }
             }
         }
@@ -83,12 +83,12 @@ namespace Talretor.Tablets.WebSockets
         public void SetInitData(InitData initData)
         {
             InitData = initData;
-            using (var strWritter = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                using (JsonWriter jsonWriter = new JsonTextWriter(stringWriter))
                 {
                     JsonSer.Serialize(jsonWriter, InitData);
-                    InitDataCommand = strWritter.ToString();
+                    InitDataCommand = stringWriter.ToString();
                 }
             }
         }
@@ -101,12 +101,12 @@ namespace Talretor.Tablets.WebSockets
                 AddFamily(f);
             }
 
-            using (var strWritter = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                using (JsonWriter jsonWriter = new JsonTextWriter(stringWriter))
                 {
                     JsonSer.Serialize(jsonWriter, FamilyTree);
-                    FamilyTreeCommand = strWritter.ToString();
+                    FamilyTreeCommand = stringWriter.ToString();
                 }
             }
         }
@@ -116,12 +116,12 @@ namespace Talretor.Tablets.WebSockets
             IDictionary<int, int>[,] tmp = schedule;
             Schedule = tmp;
 
-            using (var strWritter = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                using (JsonWriter jsonWriter = new JsonTextWriter(stringWriter))
                 {
                     JsonSer.Serialize(jsonWriter, Schedule);
-                    ScheduleCommand = strWritter.ToString();
+                    ScheduleCommand = stringWriter.ToString();
                 }
             }
         }
@@ -183,12 +183,12 @@ namespace Talretor.Tablets.WebSockets
                 ServicePlaceMap.Add(sp.Id, sp);
             }
 
-            using (var strWritter = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (JsonWriter jsonWriter = new JsonTextWriter(strWritter))
+                using (JsonWriter jsonWriter = new JsonTextWriter(stringWriter))
                 {
                     JsonSer.Serialize(jsonWriter, ServicePlaces);
-                    ServicePlacesCommand = strWritter.ToString();
+                    ServicePlacesCommand = stringWriter.ToString();
                 }
             }
         }

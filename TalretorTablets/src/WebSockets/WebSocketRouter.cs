@@ -281,8 +281,8 @@ namespace Talretor.Tablets.WebSockets
 
         private void RetrieveTable(Connection connection, JToken args)
         {
-            String iD = (String)args["Id"];
-            WsSender.Send(connection, WebSocketClientProtocol.SendTable, DatabaseReader.ReadTable(int.Parse(iD)));
+            String id = (String)args["Id"];
+            WsSender.Send(connection, WebSocketClientProtocol.SendTable, DatabaseReader.ReadTable(int.Parse(id)));
         }
 
         private void RetrieveFamilyTree(Connection connection, JToken args)
@@ -302,10 +302,10 @@ namespace Talretor.Tablets.WebSockets
 
         private void RetrieveClients(Connection connection, JToken args)
         {
-            int maxResults = (int)args["P"];
-            int consumptionTypeId = (int)args["C"];
-            string clientName = (string)args["Tok"];
-            IEnumerable<Client> clients = DatabaseReader.ReadClients(maxResults, consumptionTypeId, clientName);
+            int page = (int)args["P"];
+            int count = (int)args["C"];
+            string searchToken = (string)args["Tok"];
+            IEnumerable<Client> clients = DatabaseReader.ReadClients(page, count, searchToken);
             WsSender.Send(connection, WebSocketClientProtocol.SendClients, clients);
         }
 
@@ -490,18 +490,18 @@ namespace Talretor.Tablets.WebSockets
         private void UpdateTableDinners(Connection connection, JToken args)
         {
             if (!connection.Accepted || connection.User.Operator == null) return;
-            int tableid = (int)args["TabId"];
+            int tableId = (int)args["TabId"];
             int dinners = (int)args["Din"];
-            OrderDBA.UpdateTableDinners(tableid, dinners);
+            OrderDBA.UpdateTableDinners(tableId, dinners);
         }
 
         private void UpdateTableClient(Connection connection, JToken args)
         {
             if (!connection.Accepted || connection.User.Operator == null) return;
-            int tableid = (int)args["TabId"];
+            int tableId = (int)args["TabId"];
             string clientId = (string)args["ClId"];
 
-            OrderDBA.UpdateTableClient(tableid, clientId);
+            OrderDBA.UpdateTableClient(tableId, clientId);
         }
 
         private void DeleteTicket(Connection connection, JToken args)
@@ -570,8 +570,8 @@ namespace Talretor.Tablets.WebSockets
             foreach (JObject line in args["L"])
             {
                 int lineId = (int)line["Id"];
-                double ledger = (double)line["Q"];
-                saleClosing.AddLineSelection(lineId, ledger);
+                double quantity = (double)line["Q"];
+                saleClosing.AddLineSelection(lineId, quantity);
             }
 
             foreach (JObject jDinner in args["D"])
@@ -607,8 +607,8 @@ namespace Talretor.Tablets.WebSockets
 
             int tableId = (int)args["Ta"];
 
-            string sessionInTable = DatabaseReader.OpenTable(tableId, connection.User.Operator.Id);
-            bool accepted = sessionInTable.Equals(connection.User.Operator.Id);
+            string blockOperator = DatabaseReader.OpenTable(tableId, connection.User.Operator.Id);
+            bool accepted = blockOperator.Equals(connection.User.Operator.Id);
 
             if (accepted)
             {
@@ -618,7 +618,7 @@ namespace Talretor.Tablets.WebSockets
             dynamic response = new ExpandoObject();
             response.Ta = tableId;
             response.St = accepted;
-            response.Bl = sessionInTable;
+            response.Bl = blockOperator;
             WsSender.Send(connection, WebSocketClientProtocol.TableOpen, response);
         }
 
@@ -685,8 +685,8 @@ namespace Talretor.Tablets.WebSockets
         private void SeatReserve(Connection connection, JToken args)
         {
             if (!connection.Accepted) return;
-            int hotelReservationRoomId = (int)args["Id"];
-            MasterDBA.SeatReserve(hotelReservationRoomId, connection.User.Operator.Id);
+            int reserveId = (int)args["Id"];
+            MasterDBA.SeatReserve(reserveId, connection.User.Operator.Id);
         }
     }
 }

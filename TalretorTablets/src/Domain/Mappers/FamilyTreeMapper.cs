@@ -98,7 +98,7 @@ namespace Talretor.Tablets.Domain.Mappers
             
             foreach (DataRow row in FamilyDT.Rows)
             {
-                var family = SerializeFamily(row);
+                var family = DeserializeFamily(row);
                 leafFamilyDictionary.Add(family.Id, family);
 
                 String superId = row["FamilyId"] is DBNull ? null : (String)row["FamilyId"];
@@ -172,7 +172,7 @@ namespace Talretor.Tablets.Domain.Mappers
                 {
                     var product = new Product();
 
-                    SerializeProduct(row, product);
+                    DeserializeProduct(row, product);
                     productDictionary.Add(product.Id, product);
 
                     Family family;
@@ -215,7 +215,7 @@ namespace Talretor.Tablets.Domain.Mappers
                 {
                     var combination = new CombinedProduct();
 
-                    SerializeProduct(row, combination);
+                    DeserializeProduct(row, combination);
                     productDictionary.Add(combination.Id, combination);
                     combinedDictionary.Add(combination.Id, combination);
                 }
@@ -227,22 +227,22 @@ namespace Talretor.Tablets.Domain.Mappers
 
             #region Product dependencies
 
-            foreach (var sode in sodas)
+            foreach (var soda in sodas)
             {
                 foreach (var dep in fastProducts.Concat(drinks).ToList() )
                 {
-                    var combinedId = sode.Id + dep.Id;
+                    var combinedId = soda.Id + dep.Id;
                     CombinedProduct combinedProduct;
 
                     if (combinedDictionary.TryGetValue(combinedId,out combinedProduct))
                     {
                         combinedProduct.Sellable = combinedProduct.Sellable && dep.Sellable;
-                        combinedProduct.FirstProductId = sode.Id;
+                        combinedProduct.FirstProductId = soda.Id;
                         combinedProduct.SecondProductId = dep.Id;
                         combinedProduct.SodaDescription = dep.ShowDescription;
                         combinedProduct.ImageUrl = dep.ImageUrl;
 
-                        sode.AddCombined(combinedProduct);
+                        soda.AddCombined(combinedProduct);
                     }
 
                 }
@@ -464,7 +464,7 @@ namespace Talretor.Tablets.Domain.Mappers
         /// </summary>
         /// <param name="row">DataRow to be converted</param>
         /// <returns>An instance of Family</returns>
-        public Family SerializeFamily(DataRow row)
+        public Family DeserializeFamily(DataRow row)
         {
 
             var family = new Family();
@@ -493,7 +493,7 @@ namespace Talretor.Tablets.Domain.Mappers
         /// </summary>
         /// <param name="row">DataRow to be converted</param>
         /// <param name="product">Product to be filled</param>
-        public void SerializeProduct(DataRow row, Product product)
+        public void DeserializeProduct(DataRow row, Product product)
         {
             product.Id = (String)row["Id"];
             product.Description = (String)row["Description"];
