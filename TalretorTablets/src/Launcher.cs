@@ -193,15 +193,14 @@ namespace Talretor.Tablets
 				.WriteTo.Console(
 					LogEventLevel.Information,
 					"[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}",
-					null, null, default(LogEventLevel?),
-					AnsiConsoleTheme.Code
+					theme: AnsiConsoleTheme.Code
 				)
 				.WriteTo.File(
 					"logs/log",
 					LogEventLevel.Debug,
 					"{Timestamp:HH:mm:ss} [{Level}] {Message}{NewLine}{Exception}",
-					null, 1073741824, null, false, false, default(TimeSpan?),
-					Serilog.RollingInterval.Day, false, 30, null, null, default(TimeSpan?)
+					rollingInterval: RollingInterval.Day,
+					retainedFileCountLimit: 30
 				)
 				.CreateLogger();
 		}

@@ -23,7 +23,6 @@ namespace Talretor.Tablets.Database
                 FROM Habitaciones
                 WHERE NumHab = {roomId}
                 ", conn);
-                table = new DataTable();
                 adapter.Fill(table);
             }
             if (table.Rows.Count == 0)

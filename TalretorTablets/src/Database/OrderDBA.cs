@@ -475,7 +475,7 @@ namespace Talretor.Tablets.Database
                                 null
                             });
                         }
-                        com.CommandType = System.Data.CommandType.StoredProcedure;
+                        com.CommandType = CommandType.StoredProcedure;
                         // Structured type plus TypeName makes SQL Server read the DataTable as the
                         // user-defined table type dbo.TicketLine.
                         var param = com.Parameters.AddWithValue("@lines", table);
@@ -652,7 +652,7 @@ namespace Talretor.Tablets.Database
                         {
                             table.Rows.Add(new object[] { line.Id, line.Quantity });
                         }
-                        com.CommandType = System.Data.CommandType.StoredProcedure;
+                        com.CommandType = CommandType.StoredProcedure;
                         com.Parameters.AddWithValue("@TargetTableId", tableId);
                         com.Parameters.AddWithValue("@OperatorId", operatorId);
                         var param = com.Parameters.AddWithValue("@Lines", table);
@@ -703,7 +703,7 @@ namespace Talretor.Tablets.Database
             {
                 using (var com = new SqlCommand("dbo.PrintInKitchen", con))
                 {
-                    com.CommandType = System.Data.CommandType.StoredProcedure;
+                    com.CommandType = CommandType.StoredProcedure;
                     com.Parameters.AddWithValue("@tableId", tableId);
                     com.Parameters.AddWithValue("@operator", operatorId);
                     con.Open();
@@ -767,7 +767,7 @@ namespace Talretor.Tablets.Database
                                 line.ReferenceId
                             });
                         }
-                        com.CommandType = System.Data.CommandType.StoredProcedure;
+                        com.CommandType = CommandType.StoredProcedure;
                         var param = com.Parameters.AddWithValue("@KitchenNotices", table);
                         param.SqlDbType = SqlDbType.Structured;
                         param.TypeName = "dbo.KitchenNotice";
@@ -854,7 +854,7 @@ namespace Talretor.Tablets.Database
                         {
                             table.Rows.Add(new object[] { line.Id, line.Quantity });
                         }
-                        com.CommandType = System.Data.CommandType.StoredProcedure;
+                        com.CommandType = CommandType.StoredProcedure;
                         com.Parameters.AddWithValue("@CommanderId", commanderId);
                         com.Parameters.AddWithValue("@OperatorId", operatorId);
                         var param = com.Parameters.AddWithValue("@Lines", table);
@@ -886,7 +886,7 @@ namespace Talretor.Tablets.Database
                         {
                             table.Rows.Add(new object[] { line.Id, line.Quantity });
                         }
-                        com.CommandType = System.Data.CommandType.StoredProcedure;
+                        com.CommandType = CommandType.StoredProcedure;
                         com.Parameters.AddWithValue("@CommanderId", commanderId);
                         com.Parameters.AddWithValue("@OperatorId", operatorId);
                         var param = com.Parameters.AddWithValue("@Lines", table);

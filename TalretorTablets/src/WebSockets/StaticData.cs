@@ -113,8 +113,7 @@ namespace Talretor.Tablets.WebSockets
 
         public void SetSchedule(Dictionary<int, int>[,] schedule)
         {
-            IDictionary<int, int>[,] tmp = schedule;
-            Schedule = tmp;
+            Schedule = schedule;
 
             using (var stringWriter = new StringWriter())
             {
@@ -158,7 +157,7 @@ namespace Talretor.Tablets.WebSockets
             }
             catch (Exception)
             {
-                var existing = ProductMap[product.Id] as CombinedProduct;
+                // A product already in the map keeps its first entry.
             }
 
             if ( product.ImageUrl != null && !File.Exists( "C:\\" + product.ImageUrl ) ) {
